@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Microsoft.EntityFrameworkCore;
+using ralnoRel.Models;
+using ralnoRel.Repository;
+using Microsoft.Data.SqlClient;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.ComponentModel.Design;
+using System.Globalization;
+using TaxCollectData.Library;
+using TaxCollectData.Library.Tools;
+using TaxCollectData.Library.Dto.Certificate;
+using TaxCollectData.Library.Dto.Content;
+using TaxCollectData.Library.Business;
+using TaxCollectData.Library.Dto.Tools;
+using TaxCollectData.Library.Dto.Response.Fiscal.PacketProcessStatus;
+using TaxCollectData.Library.Dto.Response.Fiscal;
+using TaxCollectData.Library.Constants;
+
+namespace ralnoRel
+{
+    public static class cls_config
+    {
+        public static string SqlConnection = "";
+        public static string MemoryId = "";
+        public static string ApiUrl = "";
+        public static string PrivateKeyPath = "";
+        public static string CertificatePath = "";
+        public static string SandBoxApiUrl = "";
+        public static string MoadianApiUrl = "";
+        public static int current_userId = 1;
+        public static string current_DbName = "";
+        public static string current_SeletedCompany = "";
+        public enum SendState { Sended = 1, not_send = 2, all = 3, in_progress = 4 }
+        /// <summary>
+        /// Returns the first IPv4 address of the host, or "No IP" when it has none.
+        /// </summary>
+        public static string GetLocalIPAddress()
+        {
+            var host = Dns.GetHostEntry(Dns.GetHostName());
+            foreach (var ip in host.AddressList)
+            {
+                if (ip.AddressFamily == AddressFamily.InterNetwork)
+                {
+                    return ip.ToString();
+                }
+            }
+            return "No IP";
+        }
+
+        public static string RequestTaxId(string memoryId, string serial, DateTime date)
+        {
+
+            // Builds the tax ID from the memory ID, the serial and the invoice date through the
+            // tax library's generator.
+            return TaxApiService.Instance.TaxIdGenerator.GenerateTaxId(memoryId, Convert.ToInt64(string.Format("{0:X}", serial).PadLeft(10, '0')), date);
+        }
+
+
+        public static InvoiceDto GetInvoice(long norrevan_invoceNo)
+        {
+
+            cls_Repository rep = new cls_Repository(new RalnorelContext());
+
+            // First() throws if the procedure returns no header row for this invoice number.
+            var hSp = rep.GetSpeciallTaxInvoiceHeader(Convert.ToInt64(norrevan_invoceNo)).First();
+
+            long tavNumber = hSp.NorrevanInvoiceNo;
+
+            string tins = hSp.Tins;
+            string tinb = hSp.Tinb;
+            // A random serial below 1,000,000,000 is used unless the invoice number has at most 10
+            // digits, in which case the invoice number itself is the serial.
+            Random rnd = new Random();
+            long serial = rnd.NextInt64(1000000000);
+            if (tavNumber.ToString().Length <= 10)
+                serial = tavNumber;
+
+            // The stored date is yyyyMMdd in the Persian calendar, for example "14020115" gives
+            // year 1402, month 1, day 15. It is converted to a Gregorian DateTime. Substring
+            // throws if the text is shorter than 8 characters.
+            PersianCalendar pc = new PersianCalendar();
+            DateTime now = new DateTime(
+            Convert.ToInt32(hSp.NorrevanInvoiceDate.Substring(0, 4)), Convert.ToInt32(hSp.NorrevanInvoiceDate.Substring(4, 2)), Convert.ToInt32(hSp.NorrevanInvoiceDate.Substring(6, 2)),
+                    pc);
+
+            string taxId = RequestTaxId(cls_config.MemoryId, serial.ToString(), now);
+            // Inno is the serial in hex, left-padded to 10 characters, for example 12345 gives
+            // "3039" and then "0000003039".
+            string hexSerial = (serial).ToString("X");
+            string serialHex = hexSerial.PadLeft(10, '0');
+
+            // The DateTime has an unspecified kind, so the local UTC offset is applied before
+            // taking milliseconds since the Unix epoch.
+            DateTimeOffset dto = new DateTimeOffset(now);
+            long taxTime = dto.ToUnixTimeMilliseconds();
+
+            // Indatim and Indati2m always carry the same timestamp.
+            long time = taxTime;
+            string irtaxid = hSp.irtaxid;
+            cls_Repository updateRep = new cls_Repository(new RalnorelContext());
+            // The tax ID, serial and time are stored on the invoice before the DTO is returned, so
+            // the saved row matches what is submitted.
+            updateRep.UpdateInvoice(Convert.ToInt64(tavNumber), taxId, serialHex, taxTime, time);
+
+            InvoiceHeaderDto header = new InvoiceHeaderDto
+            {
+                Taxid = taxId,
+                Inno = serialHex,
+                Indatim = taxTime,
+                Indati2m = time,
+                Inty = hSp.Inty,
+                Tob = hSp.Tob,
+                Inp = hSp.Inp,
+                Ins = hSp.Ins,
+                Tins = tins,
+                Tprdis = (decimal?)hSp.Tprdis,
+                Tdis = (decimal?)hSp.Tdis,
+                Tadis = (decimal?)hSp.Tadis,
+                Tvam = (decimal?)hSp.Tvam,
+                Todam = (decimal?)hSp.Todam,
+                Tbill = (decimal?)hSp.Tbill,
+                Tax17 = (decimal?)hSp.Tax17,
+                Setm = hSp.Setm,
+                Cap = (decimal?)hSp.Cap,
+                Insp = (decimal?)hSp.Insp,
+                Tonw = hSp.Tonw,
+                Torv = (decimal?)hSp.Torv,
+                Tocv = hSp.Tocv,
+                Irtaxid = hSp.Ins != 1 ? irtaxid : null,
+                Tinb = hSp.Inty == 1 ? tinb : null
+            };
+
+            // فرضا شما یک لیست از آیتم‌های فاکتور دارید که در این قسمت ان را تولید می‌کنیم
+            var body = new List<InvoiceBodyDto>();
+            var rowItem = rep.GetTaxInvoiceRow(Convert.ToInt64(norrevan_invoceNo));
+            var myRowItems = rowItem.ToList();
+
+            foreach (var item in myRowItems)
+            {
+                var bodyItem = new InvoiceBodyDto
+                {
+                    Sstid = item.Sstid,
+                    Sstt = item.Sstt,
+                    Am = item.Am,
+                    Fee = item.Fee,
+                    Prdis = (decimal?)item.Prdis,
+                    Dis = (decimal?)item.Dis,
+                    Adis = (decimal?)item.Adis,
+                    Vra = item.Vra,
+                    Vam = (decimal?)item.Vam,
+                    Tsstam = (decimal?)item.Tsstam,
+
+                    Olr = item.Olr,
+                    Olam = (decimal?)item.Olam,
+
+                    Odr = item.Odr,
+                    Odam = (decimal?)item.Odam,
+                };
+
+                body.Add(bodyItem);
+            }
+
+            var myTax = new InvoiceDto { Header = header, Body = body };
+
+            return myTax;
+        }
+
+        public static string GenerateTaxId(long serial, DateTime now)
+        {
+            // now.ToString() follows the current culture, so the text of this ID varies between
+            // machines.
+            return cls_config.MemoryId + "-" + serial.ToString() + "-" + now.ToString();
+
+        }
+    }
+}
