@@ -10,7 +10,6 @@ namespace ralnoRel
             // Must run before the first window is created, or the framework throws
             // InvalidOperationException.
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.SetHighDpiMode(HighDpiMode.SystemAware);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace ralnoRel
             // A random serial below 1,000,000,000 is used unless the invoice number has at most 10
             // digits, in which case the invoice number itself is the serial.
             Random rnd = new Random();
-            long serial = rnd.NextInt64(1000000000);
+            long serial = rnd.Next(1000000000);
             if (tavNumber.ToString().Length <= 10)
                 serial = tavNumber;
 

@@ -25,10 +25,10 @@ namespace ralnoRel.Models_Master
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
-            // This is the default collation for schema built from this model. CI_AS compares
+            // The database's default collation, SQL_Latin1_General_CP1256_CI_AS, is set by the
+            // shipped schema (Sql/NorrevanMaster.sql). CI_AS compares
             // case-insensitively and accent-sensitively, and the varchar columns below store only
             // characters that code page 1256 covers.
-            modelBuilder.UseCollation("SQL_Latin1_General_CP1256_CI_AS");
 
             modelBuilder.Entity<Dbmap>(entity =>
             {
