@@ -62,6 +62,7 @@ namespace ralnoRel
         {
             grd_log.DataSource = SelectedInvoice == null ? null
                 : new cls_Repository(new RalnorelContext()).GetLog(SelectedInvoice.NorrevanInvoiceNo).ToList();
+            grd_log.AutoResizeColumns();
         }
 
         /// <summary>Runs a job on the selected invoice, shows its error if any, and shows the new state.</summary>
@@ -121,7 +122,7 @@ namespace ralnoRel
         {
             control.Name = name;
             control.Text = text;
-            control.Width = width;
+            control.Size = new Size(width, 30);
             parent.Controls.Add(control);
             return control;
         }
@@ -139,6 +140,7 @@ namespace ralnoRel
             // pnl_filter
             // 
             pnl_filter.Dock = DockStyle.Top;
+            pnl_filter.FlowDirection = FlowDirection.RightToLeft;
             pnl_filter.Height = 40;
             pnl_filter.Name = "pnl_filter";
             Add(pnl_filter, new Label { TextAlign = ContentAlignment.MiddleRight }, "lbl_sendState", "وضعیت ارسال:", 100);
@@ -152,6 +154,7 @@ namespace ralnoRel
             // pnl_buttons
             // 
             pnl_buttons.Dock = DockStyle.Bottom;
+            pnl_buttons.FlowDirection = FlowDirection.RightToLeft;
             pnl_buttons.Height = 40;
             pnl_buttons.Name = "pnl_buttons";
             Add(pnl_buttons, new Button(), "btn_rows", "سطرهای فاکتور", 120).Click += new EventHandler(btn_rows_Click);
@@ -190,6 +193,7 @@ namespace ralnoRel
             Font = new Font("Tahoma", 9.75F, FontStyle.Regular, GraphicsUnit.Point);
             Name = "frmInvoices";
             RightToLeft = RightToLeft.Yes;
+            RightToLeftLayout = true;
             StartPosition = FormStartPosition.CenterScreen;
             WindowState = FormWindowState.Maximized;
             Load += (s, e) => LoadInvoices();

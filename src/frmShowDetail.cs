@@ -27,34 +27,34 @@ namespace ralnoRel
 
             // Custom "#" format: 1234567 shows as "1,234,567", a fraction is rounded to a whole
             // number, and 0 shows as an empty cell. The separator comes from the current culture.
-            grd_invoiceDetail.Columns["fee"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
-            grd_invoiceDetail.Columns["prdis"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
-            grd_invoiceDetail.Columns["dis"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
-            grd_invoiceDetail.Columns["adis"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
-            grd_invoiceDetail.Columns["vra"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
-            grd_invoiceDetail.Columns["vam"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
-            grd_invoiceDetail.Columns["tsstam"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
+            grd_invoiceDetail.Columns["Fee"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
+            grd_invoiceDetail.Columns["Prdis"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
+            grd_invoiceDetail.Columns["Dis"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
+            grd_invoiceDetail.Columns["Adis"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
+            grd_invoiceDetail.Columns["Vra"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
+            grd_invoiceDetail.Columns["Vam"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
+            grd_invoiceDetail.Columns["Tsstam"].DefaultCellStyle.Format = "###,###,###,###,###,###,###,###";
 
             #region Set HeaderText to persian
 
             // A name with no matching column returns null, and setting HeaderText on it then
             // throws.
             grd_invoiceDetail.Columns["NorrevanInvoiceNo"].HeaderText = "شماره فاکتور فروش سامانه فروش";
-            grd_invoiceDetail.Columns["norrevanRowID"].HeaderText = "ردیف";
-            grd_invoiceDetail.Columns["sstid"].HeaderText = "شناسه کالا/خدمت";
-            grd_invoiceDetail.Columns["sstt"].HeaderText = "شرح کالا/خدمت";
-            grd_invoiceDetail.Columns["am"].HeaderText = "تعداد/مقدار";
-            grd_invoiceDetail.Columns["fee"].HeaderText = "مبلغ واحد";
-            grd_invoiceDetail.Columns["prdis"].HeaderText = "مبلغ قبل از تخفیف";
-            grd_invoiceDetail.Columns["dis"].HeaderText = "مبلغ تخفیف";
-            grd_invoiceDetail.Columns["adis"].HeaderText = "مبلغ بعد از تخفیف";
-            grd_invoiceDetail.Columns["vra"].HeaderText = "نرخ مالیات بر ارزش افزوده";
-            grd_invoiceDetail.Columns["vam"].HeaderText = "مبلغ مالیات بر ارزش افزوده";
-            grd_invoiceDetail.Columns["tsstam"].HeaderText = "مبلغ کل کالا/خدمت";
-            grd_invoiceDetail.Columns["olr"].HeaderText = "نرخ سایر وجوه قانونی";
-            grd_invoiceDetail.Columns["olam"].HeaderText = "مبلغ سایر وجوه قانونی";
-            grd_invoiceDetail.Columns["odr"].HeaderText = "نرخ سایر مالیات و عوارض";
-            grd_invoiceDetail.Columns["odam"].HeaderText = "مبلغ سایر مالیات و عوارض";
+            grd_invoiceDetail.Columns["NorrevanRowId"].HeaderText = "ردیف";
+            grd_invoiceDetail.Columns["Sstid"].HeaderText = "شناسه کالا/خدمت";
+            grd_invoiceDetail.Columns["Sstt"].HeaderText = "شرح کالا/خدمت";
+            grd_invoiceDetail.Columns["Am"].HeaderText = "تعداد/مقدار";
+            grd_invoiceDetail.Columns["Fee"].HeaderText = "مبلغ واحد";
+            grd_invoiceDetail.Columns["Prdis"].HeaderText = "مبلغ قبل از تخفیف";
+            grd_invoiceDetail.Columns["Dis"].HeaderText = "مبلغ تخفیف";
+            grd_invoiceDetail.Columns["Adis"].HeaderText = "مبلغ بعد از تخفیف";
+            grd_invoiceDetail.Columns["Vra"].HeaderText = "نرخ مالیات بر ارزش افزوده";
+            grd_invoiceDetail.Columns["Vam"].HeaderText = "مبلغ مالیات بر ارزش افزوده";
+            grd_invoiceDetail.Columns["Tsstam"].HeaderText = "مبلغ کل کالا/خدمت";
+            grd_invoiceDetail.Columns["Olr"].HeaderText = "نرخ سایر وجوه قانونی";
+            grd_invoiceDetail.Columns["Olam"].HeaderText = "مبلغ سایر وجوه قانونی";
+            grd_invoiceDetail.Columns["Odr"].HeaderText = "نرخ سایر مالیات و عوارض";
+            grd_invoiceDetail.Columns["Odam"].HeaderText = "مبلغ سایر مالیات و عوارض";
             grd_invoiceDetail.ColumnHeadersHeight = 20;
 
             foreach (DataGridViewColumn column in grd_invoiceDetail.Columns)
@@ -63,7 +63,7 @@ namespace ralnoRel
             }
 
             // The description column takes whatever width the other columns leave.
-            grd_invoiceDetail.Columns["sstt"].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            grd_invoiceDetail.Columns["Sstt"].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 
             #endregion
 
