@@ -65,7 +65,8 @@ namespace ralnoRel
         public static InvoiceDto GetInvoice(long norrevan_invoceNo)
         {
 
-            cls_Repository rep = new cls_Repository(new RalnorelContext());
+            using RalnorelContext context = new RalnorelContext();
+            cls_Repository rep = new cls_Repository(context);
 
             // First() throws if the procedure returns no header row for this invoice number.
             var hSp = rep.GetSpeciallTaxInvoiceHeader(Convert.ToInt64(norrevan_invoceNo)).First();
@@ -103,7 +104,8 @@ namespace ralnoRel
             // Indatim and Indati2m always carry the same timestamp.
             long time = taxTime;
             string irtaxid = hSp.irtaxid;
-            cls_Repository updateRep = new cls_Repository(new RalnorelContext());
+            using RalnorelContext updateContext = new RalnorelContext();
+            cls_Repository updateRep = new cls_Repository(updateContext);
             // The tax ID, serial and time are stored on the invoice before the DTO is returned, so
             // the saved row matches what is submitted.
             updateRep.UpdateInvoice(Convert.ToInt64(tavNumber), taxId, serialHex, taxTime, time);

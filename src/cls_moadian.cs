@@ -48,9 +48,9 @@ namespace ralnoRel
             }
             catch(Exception err)
             {
-                // Errors are only shown to the user, so callers cannot tell whether the procedure
-                // ran.
+                // Errors are shown to the user and thrown on, so callers know the procedure failed.
                 MessageBox.Show(err.ToString());
+                throw;
             }
 
         }

@@ -26,7 +26,7 @@ namespace ralnoRel
         private void Frmbackground_Activated(object sender, EventArgs e)
         {
             // The login form is created only to read its size.
-            frmLogin myCurrentForm = new frmLogin();
+            using frmLogin myCurrentForm = new frmLogin();
 
             // With a 1920x1080 screen and a 400x300 login, Top = 540-150-60 = 330 and Left =
             // 960+200+60 = 1220.
