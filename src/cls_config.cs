@@ -69,12 +69,10 @@ namespace ralnoRel
             cls_Repository rep = new cls_Repository(context);
 
             // First() throws if the procedure returns no header row for this invoice number.
-            var hSp = rep.GetSpeciallTaxInvoiceHeader(Convert.ToInt64(norrevan_invoceNo)).First();
+            var hSp = rep.GetSpeciallTaxInvoiceHeader(norrevan_invoceNo).First();
 
             long tavNumber = hSp.NorrevanInvoiceNo;
 
-            string tins = hSp.Tins;
-            string tinb = hSp.Tinb;
             // A random serial below 1,000,000,000 is used unless the invoice number has at most 10
             // digits, in which case the invoice number itself is the serial.
             Random rnd = new Random();
@@ -93,57 +91,50 @@ namespace ralnoRel
             string taxId = RequestTaxId(cls_config.MemoryId, serial.ToString(), now);
             // Inno is the serial in hex, left-padded to 10 characters, for example 12345 gives
             // "3039" and then "0000003039".
-            string hexSerial = (serial).ToString("X");
-            string serialHex = hexSerial.PadLeft(10, '0');
+            string serialHex = serial.ToString("X").PadLeft(10, '0');
 
             // The DateTime has an unspecified kind, so the local UTC offset is applied before
             // taking milliseconds since the Unix epoch.
-            DateTimeOffset dto = new DateTimeOffset(now);
-            long taxTime = dto.ToUnixTimeMilliseconds();
+            long taxTime = new DateTimeOffset(now).ToUnixTimeMilliseconds();
 
-            // Indatim and Indati2m always carry the same timestamp.
-            long time = taxTime;
-            string irtaxid = hSp.irtaxid;
             using RalnorelContext updateContext = new RalnorelContext();
             cls_Repository updateRep = new cls_Repository(updateContext);
             // The tax ID, serial and time are stored on the invoice before the DTO is returned, so
             // the saved row matches what is submitted.
-            updateRep.UpdateInvoice(Convert.ToInt64(tavNumber), taxId, serialHex, taxTime, time);
+            updateRep.UpdateInvoice(tavNumber, taxId, serialHex, taxTime, taxTime);
 
             InvoiceHeaderDto header = new InvoiceHeaderDto
             {
                 Taxid = taxId,
                 Inno = serialHex,
+                // Indatim and Indati2m always carry the same timestamp.
                 Indatim = taxTime,
-                Indati2m = time,
+                Indati2m = taxTime,
                 Inty = hSp.Inty,
                 Tob = hSp.Tob,
                 Inp = hSp.Inp,
                 Ins = hSp.Ins,
-                Tins = tins,
-                Tprdis = (decimal?)hSp.Tprdis,
-                Tdis = (decimal?)hSp.Tdis,
-                Tadis = (decimal?)hSp.Tadis,
-                Tvam = (decimal?)hSp.Tvam,
-                Todam = (decimal?)hSp.Todam,
-                Tbill = (decimal?)hSp.Tbill,
-                Tax17 = (decimal?)hSp.Tax17,
+                Tins = hSp.Tins,
+                Tprdis = hSp.Tprdis,
+                Tdis = hSp.Tdis,
+                Tadis = hSp.Tadis,
+                Tvam = hSp.Tvam,
+                Todam = hSp.Todam,
+                Tbill = hSp.Tbill,
+                Tax17 = hSp.Tax17,
                 Setm = hSp.Setm,
-                Cap = (decimal?)hSp.Cap,
-                Insp = (decimal?)hSp.Insp,
+                Cap = hSp.Cap,
+                Insp = hSp.Insp,
                 Tonw = hSp.Tonw,
-                Torv = (decimal?)hSp.Torv,
+                Torv = hSp.Torv,
                 Tocv = hSp.Tocv,
-                Irtaxid = hSp.Ins != 1 ? irtaxid : null,
-                Tinb = hSp.Inty == 1 ? tinb : null
+                Irtaxid = hSp.Ins != 1 ? hSp.irtaxid : null,
+                Tinb = hSp.Inty == 1 ? hSp.Tinb : null
             };
 
             // فرضا شما یک لیست از آیتم‌های فاکتور دارید که در این قسمت ان را تولید می‌کنیم
             var body = new List<InvoiceBodyDto>();
-            var rowItem = rep.GetTaxInvoiceRow(Convert.ToInt64(norrevan_invoceNo));
-            var myRowItems = rowItem.ToList();
-
-            foreach (var item in myRowItems)
+            foreach (var item in rep.GetTaxInvoiceRow(norrevan_invoceNo).ToList())
             {
                 var bodyItem = new InvoiceBodyDto
                 {
@@ -151,26 +142,24 @@ namespace ralnoRel
                     Sstt = item.Sstt,
                     Am = item.Am,
                     Fee = item.Fee,
-                    Prdis = (decimal?)item.Prdis,
-                    Dis = (decimal?)item.Dis,
-                    Adis = (decimal?)item.Adis,
+                    Prdis = item.Prdis,
+                    Dis = item.Dis,
+                    Adis = item.Adis,
                     Vra = item.Vra,
-                    Vam = (decimal?)item.Vam,
-                    Tsstam = (decimal?)item.Tsstam,
+                    Vam = item.Vam,
+                    Tsstam = item.Tsstam,
 
                     Olr = item.Olr,
-                    Olam = (decimal?)item.Olam,
+                    Olam = item.Olam,
 
                     Odr = item.Odr,
-                    Odam = (decimal?)item.Odam,
+                    Odam = item.Odam,
                 };
 
                 body.Add(bodyItem);
             }
 
-            var myTax = new InvoiceDto { Header = header, Body = body };
-
-            return myTax;
+            return new InvoiceDto { Header = header, Body = body };
         }
 
         public static string GenerateTaxId(long serial, DateTime now)
