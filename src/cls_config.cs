@@ -35,7 +35,7 @@ namespace ralnoRel
         public static string MoadianApiUrl = "";
         public static int current_userId = 1;
         public static string current_DbName = "";
-        public static string current_SeletedCompany = "";
+        public static string current_SelectedCompany = "";
         public enum SendState { Sended = 1, not_send = 2, all = 3, in_progress = 4 }
         /// <summary>
         /// Returns the first IPv4 address of the host, or "No IP" when it has none.
@@ -62,46 +62,46 @@ namespace ralnoRel
         }
 
 
-        public static InvoiceDto GetInvoice(long norrevan_invoceNo)
+        public static InvoiceDto GetInvoice(long norrevan_invoiceNo)
         {
 
             using RalnorelContext context = new RalnorelContext();
             cls_Repository rep = new cls_Repository(context);
 
-            // First() throws if the procedure returns no header row for this invoice number.
-            var hSp = rep.GetSpeciallTaxInvoiceHeader(norrevan_invoceNo).First();
+            // First() throws if no header row has this invoice number.
+            var storedHeader = rep.GetSpecialTaxInvoiceHeader(norrevan_invoiceNo).First();
 
-            long tavNumber = hSp.NorrevanInvoiceNo;
+            long invoiceNo = storedHeader.NorrevanInvoiceNo;
 
             // A random serial below 1,000,000,000 is used unless the invoice number has at most 10
             // digits, in which case the invoice number itself is the serial.
             Random rnd = new Random();
             long serial = rnd.Next(1000000000);
-            if (tavNumber.ToString().Length <= 10)
-                serial = tavNumber;
+            if (invoiceNo.ToString().Length <= 10)
+                serial = invoiceNo;
 
             // The stored date is yyyyMMdd in the Persian calendar, for example "14020115" gives
             // year 1402, month 1, day 15. It is converted to a Gregorian DateTime. Substring
             // throws if the text is shorter than 8 characters.
             PersianCalendar pc = new PersianCalendar();
-            DateTime now = new DateTime(
-            Convert.ToInt32(hSp.NorrevanInvoiceDate.Substring(0, 4)), Convert.ToInt32(hSp.NorrevanInvoiceDate.Substring(4, 2)), Convert.ToInt32(hSp.NorrevanInvoiceDate.Substring(6, 2)),
+            DateTime invoiceDate = new DateTime(
+            Convert.ToInt32(storedHeader.NorrevanInvoiceDate.Substring(0, 4)), Convert.ToInt32(storedHeader.NorrevanInvoiceDate.Substring(4, 2)), Convert.ToInt32(storedHeader.NorrevanInvoiceDate.Substring(6, 2)),
                     pc);
 
-            string taxId = RequestTaxId(cls_config.MemoryId, serial.ToString(), now);
+            string taxId = RequestTaxId(cls_config.MemoryId, serial.ToString(), invoiceDate);
             // Inno is the serial in hex, left-padded to 10 characters, for example 12345 gives
             // "3039" and then "0000003039".
             string serialHex = serial.ToString("X").PadLeft(10, '0');
 
             // The DateTime has an unspecified kind, so the local UTC offset is applied before
             // taking milliseconds since the Unix epoch.
-            long taxTime = new DateTimeOffset(now).ToUnixTimeMilliseconds();
+            long taxTime = new DateTimeOffset(invoiceDate).ToUnixTimeMilliseconds();
 
             using RalnorelContext updateContext = new RalnorelContext();
             cls_Repository updateRep = new cls_Repository(updateContext);
             // The tax ID, serial and time are stored on the invoice before the DTO is returned, so
             // the saved row matches what is submitted.
-            updateRep.UpdateInvoice(tavNumber, taxId, serialHex, taxTime, taxTime);
+            updateRep.UpdateInvoice(invoiceNo, taxId, serialHex, taxTime, taxTime);
 
             InvoiceHeaderDto header = new InvoiceHeaderDto
             {
@@ -110,31 +110,31 @@ namespace ralnoRel
                 // Indatim and Indati2m always carry the same timestamp.
                 Indatim = taxTime,
                 Indati2m = taxTime,
-                Inty = hSp.Inty,
-                Tob = hSp.Tob,
-                Inp = hSp.Inp,
-                Ins = hSp.Ins,
-                Tins = hSp.Tins,
-                Tprdis = hSp.Tprdis,
-                Tdis = hSp.Tdis,
-                Tadis = hSp.Tadis,
-                Tvam = hSp.Tvam,
-                Todam = hSp.Todam,
-                Tbill = hSp.Tbill,
-                Tax17 = hSp.Tax17,
-                Setm = hSp.Setm,
-                Cap = hSp.Cap,
-                Insp = hSp.Insp,
-                Tonw = hSp.Tonw,
-                Torv = hSp.Torv,
-                Tocv = hSp.Tocv,
-                Irtaxid = hSp.Ins != 1 ? hSp.irtaxid : null,
-                Tinb = hSp.Inty == 1 ? hSp.Tinb : null
+                Inty = storedHeader.Inty,
+                Tob = storedHeader.Tob,
+                Inp = storedHeader.Inp,
+                Ins = storedHeader.Ins,
+                Tins = storedHeader.Tins,
+                Tprdis = storedHeader.Tprdis,
+                Tdis = storedHeader.Tdis,
+                Tadis = storedHeader.Tadis,
+                Tvam = storedHeader.Tvam,
+                Todam = storedHeader.Todam,
+                Tbill = storedHeader.Tbill,
+                Tax17 = storedHeader.Tax17,
+                Setm = storedHeader.Setm,
+                Cap = storedHeader.Cap,
+                Insp = storedHeader.Insp,
+                Tonw = storedHeader.Tonw,
+                Torv = storedHeader.Torv,
+                Tocv = storedHeader.Tocv,
+                Irtaxid = storedHeader.Ins != 1 ? storedHeader.irtaxid : null,
+                Tinb = storedHeader.Inty == 1 ? storedHeader.Tinb : null
             };
 
             // فرضا شما یک لیست از آیتم‌های فاکتور دارید که در این قسمت ان را تولید می‌کنیم
             var body = new List<InvoiceBodyDto>();
-            foreach (var item in rep.GetTaxInvoiceRow(norrevan_invoceNo).ToList())
+            foreach (var item in rep.GetTaxInvoiceRow(norrevan_invoiceNo).ToList())
             {
                 var bodyItem = new InvoiceBodyDto
                 {

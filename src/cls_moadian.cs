@@ -66,7 +66,7 @@ namespace ralnoRel
         /// Sends the invoice and marks it in progress. A failed send is logged on the invoice and
         /// thrown on to the caller.
         /// </summary>
-        public static string Run(long norrevan_InvoiceNo, out string RefereceNumber, out string status)
+        public static string Run(long norrevan_InvoiceNo, out string referenceNumber, out string status)
         {
             cls_Repository rep = new cls_Repository(new RalnorelContext());
             try
@@ -76,12 +76,12 @@ namespace ralnoRel
                 PacketResponse response = TaxApiService.Instance.SendInvoices(new List<InvoiceDto> { invoice }).First();
 
                 // The header is tracked, so UpdateInvoice saves the uid and reference number with it.
-                TaxInvoiceHeader inv = rep.GetSpeciallTaxInvoiceHeader(norrevan_InvoiceNo).First();
+                TaxInvoiceHeader inv = rep.GetSpecialTaxInvoiceHeader(norrevan_InvoiceNo).First();
                 inv.TaxUid = response.Uid;
                 inv.TaxReferenceNumber = response.ReferenceNumber;
                 rep.UpdateInvoice(norrevan_InvoiceNo, false, "uid: " + response.Uid + " - reference number: " + response.ReferenceNumber + " - " + response.Status, cls_config.current_userId, true);
 
-                RefereceNumber = response.ReferenceNumber;
+                referenceNumber = response.ReferenceNumber;
                 status = response.Status;
                 return response.Uid;
             }

@@ -26,7 +26,7 @@ namespace ralnoRel
         public frmInvoices()
         {
             InitializeComponent();
-            Text = "فاکتورهای فروش - " + cls_config.current_SeletedCompany;
+            Text = "فاکتورهای فروش - " + cls_config.current_SelectedCompany;
             cmb_sendState.DisplayMember = cmb_factorType.DisplayMember = "Text";
             cmb_sendState.ValueMember = cmb_factorType.ValueMember = "Value";
             cmb_sendState.DataSource = new[] {

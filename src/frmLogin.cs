@@ -52,7 +52,7 @@ namespace ralnoRel
             {
                 Dbmap map = new cls_Repository(new NorrevanMasterContext()).findDbmap(cmb_company.SelectedValue.ToString());
                 cls_config.current_DbName = map.Dbname;
-                cls_config.current_SeletedCompany = map.CompanyName + " - سال مالی " + map.FiscalYearDesc;
+                cls_config.current_SelectedCompany = map.CompanyName + " - سال مالی " + map.FiscalYearDesc;
                 cls_config.MemoryId = map.MemoryId;
                 cls_config.ApiUrl = map.DefaultApiUrl;
                 cls_config.SandBoxApiUrl = map.SandBoxApiUrl;

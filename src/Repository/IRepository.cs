@@ -7,7 +7,7 @@ namespace ralnoRel.Repository
     {
         IQueryable<Dbmap> getDbmap();
         Dbmap findDbmap(string Dbname);
-        IQueryable<Models.TaxInvoiceHeader> GetSpeciallTaxInvoiceHeader(long norrevan_invoiceNo);
+        IQueryable<Models.TaxInvoiceHeader> GetSpecialTaxInvoiceHeader(long norrevan_invoiceNo);
         IQueryable<Models.TaxInvoiceHeader> Get_in_progress_TaxInvoiceHeader();
         IQueryable<Models.TaxInvoiceHeader> GetTaxInvoiceHeaders(cls_config.SendState sendState, string norrevanFactorNo, string factordate);
         IQueryable<Models.TaxInvoiceLog> GetLog(long norrevan_invoiceNo);

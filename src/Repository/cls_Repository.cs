@@ -44,7 +44,7 @@ namespace ralnoRel.Repository
             return _norrevanMasterContext.Dbmaps.Where(a => a.Dbname == Dbname).First();
         }
 
-        public IQueryable<Models.TaxInvoiceHeader> GetSpeciallTaxInvoiceHeader(long norrevan_invoiceNo)
+        public IQueryable<Models.TaxInvoiceHeader> GetSpecialTaxInvoiceHeader(long norrevan_invoiceNo)
         {
             return _context.TaxInvoiceHeaders.Where(a => a.NorrevanInvoiceNo == norrevan_invoiceNo);
         }

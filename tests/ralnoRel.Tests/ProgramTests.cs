@@ -29,7 +29,7 @@ namespace ralnoRel.Tests
 
         private static T Find<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
 
-        private static TaxInvoiceHeader Header(long no) => new cls_Repository(new RalnorelContext()).GetSpeciallTaxInvoiceHeader(no).Single();
+        private static TaxInvoiceHeader Header(long no) => new cls_Repository(new RalnorelContext()).GetSpecialTaxInvoiceHeader(no).Single();
 
         private static List<string> Log(long no) => new cls_Repository(new RalnorelContext()).GetLog(no).Select(a => a.TaxMessage).ToList();
 
@@ -141,9 +141,9 @@ namespace ralnoRel.Tests
             rep.DeleteInvoice(2);
             rep.DeleteInvoice(3);
 
-            Assert.Empty(rep.GetSpeciallTaxInvoiceHeader(2));
+            Assert.Empty(rep.GetSpecialTaxInvoiceHeader(2));
             Assert.Empty(rep.GetTaxInvoiceRow(2));
-            Assert.Single(rep.GetSpeciallTaxInvoiceHeader(3));
+            Assert.Single(rep.GetSpecialTaxInvoiceHeader(3));
             Assert.Equal(2, rep.GetTaxInvoiceRow(3).Count());
         }
 
